@@ -1,3 +1,5 @@
+using Dallanix.Data.Enums;
+
 namespace Dallanix
 {
     public class MessageModel

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Core.Util;
 using EntLib = Microsoft.Practices.EnterpriseLibrary.Logging;
 using RabbitMQ.Client;
+using Dallanix.Data.Enums;
 
 namespace Dallanix
 {
@@ -15,7 +16,7 @@ namespace Dallanix
         {
         }
 
-        public virtual Task EnqueueMessageAsync(OptionKey _key, String _value, MessageTag _tag, MessageMode _mode, String _data, String _userData = null, Durable _durable = Durable.Non)
+        public virtual Task EnqueueMessageAsync(OptionKey _key, String _value, MessageTag _tag, MessageMode _mode, String _data, String _userData = null, Durable _durable = Durable.Active)
         {
             Action task = () =>
             {
@@ -32,7 +33,7 @@ namespace Dallanix
             return Task.Run(task);
         }
 
-        public virtual Boolean EnqueueMessageMQ(OptionKey _key, String _value, MessageTag _tag, MessageMode _mode, String _data, String _userData = null, Durable _durable = Durable.Non)
+        public virtual Boolean EnqueueMessageMQ(OptionKey _key, String _value, MessageTag _tag, MessageMode _mode, String _data, String _userData = null, Durable _durable = Durable.Active)
         {
             if (ConfigurationManager.GetAppSetting("isUseWebSocket") != "true")
             {
@@ -41,7 +42,7 @@ namespace Dallanix
 
             Boolean isDev = ConfigurationManager.GetAppSetting("isWebSocketDev") == "true";
 
-            var data = new
+            var data = new MessageModel
             {
                 tag = _tag,
                 mode = _mode,
@@ -55,7 +56,7 @@ namespace Dallanix
 
             switch (_durable)
             {
-                case Durable.Non:
+                case Durable.Active:
                     connectionFactory.VirtualHost = ConfigurationManager.GetAppSetting("RabbitMQVirtualhost");
                     connectionFactory.HostName = ConfigurationManager.GetAppSetting("RabbitMQHost");
                     connectionFactory.Port = Convert.ToInt32(ConfigurationManager.GetAppSetting("RabbitMQPort"));
@@ -73,10 +74,10 @@ namespace Dallanix
             var durable = _durable.ToString();
 
             var message = JsonConvert.SerializeObject(data);
-            var body = UTF8Encoding.ASCII.GetBytes(message);
+            var body = UTF8Encoding.UTF8.GetBytes(message);
 
             // fanout
-            if (_key == OptionKey.ACCOUNTID || _key == OptionKey.ACCOUNTMODULEID)
+            if (_key == OptionKey.BroadcastWeb || _key == OptionKey.BroadcastMobile)
             {
                 var bindKey = durable + ":" + _key.ToString();
                 if (isDev)
@@ -101,7 +102,7 @@ namespace Dallanix
                     return false;
                 }
             }
-            else if (_key == OptionKey.SESSION)
+            else if (_key == OptionKey.AccessToken)
             {
                 var bindKey = _key.ToString() + ":" + _value;
                 if (isDev)
@@ -111,11 +112,11 @@ namespace Dallanix
 
                 try
                 {
-                    channel.QueueDeclare(bindKey, true, true, true, null);
+                    channel.QueueDeclare(bindKey, true, false, true, null);
                     var properties = channel.CreateBasicProperties();
                     properties.ContentType = "text/plain";
                     properties.DeliveryMode = 2;
-                    channel.BasicPublish(bindKey, "", properties, body);
+                    channel.BasicPublish("", bindKey, properties, body);
                 }
                 catch (Exception ex)
                 {
