@@ -8,9 +8,6 @@ namespace Dallanix.Data.Enums
         Insert = 0,
         Update = 1,
         Delete = 2,
-        /// <summary>
-        /// Values 3 and 4 are unassigned, so KickUser is 5 rather than the next number in sequence.
-        /// </summary>
         KickUser = 5,
     }
 }

@@ -13,10 +13,6 @@ namespace Dallanix.Data.Enums
         Journal = 5,
         Maintainance = 6,
 
-        /// <summary>
-        /// Numbering continues without a gap after the blank line, so new areas added at the end
-        /// leave existing values unchanged.
-        /// </summary>
         ProductStockCard = 7,
         ProductDetail = 8,
         DocumentList = 9,
